@@ -276,7 +276,7 @@ namespace LMPWizard
 		{
 			PdfPage page = doc.AddPage();
 
-			XImage imgLogo = XImage.FromGdiPlusImage(LMPWizard.Properties.Resources.Logo);
+			XImage imgLogo = XImage.FromStream(LMPWizard.Properties.Resources.Logo);
             XGraphics gfx = XGraphics.FromPdfPage(page);
 			gfx.DrawImage(imgLogo, new XRect(page.Width.Point/2 - 105, page.Height.Point/2 - 75, 210, 150));
 			gfx.DrawString("Relatório de endereçamento do LMP-100", new XFont("Arial", 20, XFontStyle.Bold),
