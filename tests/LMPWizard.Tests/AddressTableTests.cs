@@ -1,3 +1,5 @@
+using System.IO;
+using System.Xml;
 using Xunit;
 
 namespace LMPWizard.Tests
@@ -45,6 +47,30 @@ namespace LMPWizard.Tests
             AssertRule(table.Rules[0], "Leitura", 100, 105, true);
             AssertRule(table.Rules[1], "Escrita", 50, 51, true);
             AssertRule(table.Rules[4], "Leitura", 109, 308, true);
+        }
+
+        [Fact]
+        public void EnabledCombo_ItemChosenIsWhatTheRuleReports()
+        {
+            XmlDocument xaml = new XmlDocument();
+            using (Stream stream = typeof(AddressTableTests).Assembly.GetManifestResourceStream("MainWindow.xaml"))
+            {
+                xaml.Load(stream);
+            }
+            XmlNamespaceManager ns = new XmlNamespaceManager(xaml.NameTable);
+            ns.AddNamespace("w", "http://schemas.microsoft.com/winfx/2006/xaml/presentation");
+            ns.AddNamespace("x", "http://schemas.microsoft.com/winfx/2006/xaml");
+            XmlNodeList items = xaml.SelectNodes("//w:ComboBox[@x:Name='enabled']/w:ComboBoxItem/@Content", ns);
+            Assert.Equal(2, items.Count);
+
+            Configuration config = new Configuration();
+            Assert.Equal("Habilitada", items[config.GetEnabled(1)].Value);
+            SetRule(config, 1, ModbusFunction.ReadCoils, 1, 1, 1);
+            for (int index = 0; index < items.Count; index++)
+            {
+                config.SetEnabled(1, (byte)index);
+                Assert.Equal(items[index].Value == "Habilitada", new AddressTable(config).Rules[0].Enabled);
+            }
         }
 
         private static void SetRule(Configuration config, int rule, ModbusFunction function, byte slave, ushort start, ushort count)
