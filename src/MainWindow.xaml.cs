@@ -64,6 +64,11 @@ namespace LMPWizard
 
 					if (_fileName != null)
 						_config.Save(_fileName);
+					else
+					{
+						_fileName = UNTITLED;
+						return;
+					}
 				}
 				else if (res == MessageBoxResult.Cancel)
 				{
@@ -1368,6 +1373,11 @@ namespace LMPWizard
 
 					if (_fileName != null)
 						_config.Save(_fileName);
+					else
+					{
+						_fileName = UNTITLED;
+						e.Cancel = true;
+					}
 				}
 				else if (res == MessageBoxResult.Cancel)
 				{
