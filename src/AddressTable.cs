@@ -89,7 +89,7 @@ namespace LMPWizard
             get { return this.m_rules; }
         }
 
-        private int CreateReadCoilsRule(int ruleNumber, ushort regs, byte slaveAddr, ushort startAddr, WriteTrigger trigger, byte enabled, int currInAddr, int InAddr, int OutAddr)
+        private int CreateReadCoilsRule(int ruleNumber, ushort regs, byte slaveAddr, ushort startAddr, WriteTrigger trigger, byte enabled, int currInAddr, int inBufAddr, int outBufAddr)
         {
             // Coils are packed one bit each, eight per byte, so the byte count is ((regs - 1) / 8)
             // + 1. That gives 2 bytes for 10 coils and 1 byte for 8. It also gives 1 byte for 0
@@ -97,13 +97,13 @@ namespace LMPWizard
             int count = ((regs - 1) / 8) + 1;
             // The rule is built before the loop so every entry can point to it. Its end address is
             // the last byte used: 2 bytes from byte 50 give 50..51.
-            this.m_rules[ruleNumber - 1] = new Rule(ruleNumber, currInAddr, currInAddr + count - 1, InAddr, OutAddr, Operation.Read, trigger, enabled);
+            this.m_rules[ruleNumber - 1] = new Rule(ruleNumber, currInAddr, currInAddr + count - 1, inBufAddr, outBufAddr, Operation.Read, trigger, enabled);
             int firstByte = currInAddr;
             byte firstBit = 0;
 
             // Runs from startAddr up to but not including startAddr + regs. The sum is computed as
             // int, so it cannot wrap near the top of the ushort range.
-            for (uint coil = (uint)startAddr; coil < (startAddr + regs); coil++)
+            for (uint coil = startAddr; coil < (startAddr + regs); coil++)
             {
                 uint coilKey = coil;
                 Discrete entry = new Discrete(firstByte, firstBit);
@@ -158,16 +158,16 @@ namespace LMPWizard
                 // holding a read mean several rules read the same coil.
                 if (!slave.HasReadConflict(coilKey))
                 {
-                    int count2 = 0;
+                    int readCount = 0;
                     foreach (Coil coilEntry in coilAddr)
                     {
                         if (coilEntry.IsRead())
                         {
-                            count2++;
+                            readCount++;
                         }
                     }
                     
-                    if (count2 > 1)
+                    if (readCount > 1)
                     {
                         slave.MarkReadConflict(coilKey);
                     }
@@ -185,16 +185,16 @@ namespace LMPWizard
             return count;
         }
 
-        private int CreateReadDiscreteInputsRule(int ruleNumber, ushort regs, byte slaveAddr, ushort startAddr, WriteTrigger trigger, byte enabled, int currInAddr, int InAddr, int OutAddr)
+        private int CreateReadDiscreteInputsRule(int ruleNumber, ushort regs, byte slaveAddr, ushort startAddr, WriteTrigger trigger, byte enabled, int currInAddr, int inBufAddr, int outBufAddr)
         {
             // Uses the same bit packing and byte count as coil reads. Discrete inputs can only be
             // read, so every rule appends its own DiscreteInput.
             int count = ((regs - 1) / 8) + 1;
-            this.m_rules[ruleNumber - 1] = new Rule(ruleNumber, currInAddr, currInAddr + count - 1, InAddr, OutAddr, Operation.Read, trigger, enabled);
+            this.m_rules[ruleNumber - 1] = new Rule(ruleNumber, currInAddr, currInAddr + count - 1, inBufAddr, outBufAddr, Operation.Read, trigger, enabled);
             int firstByte = currInAddr;
             byte firstBit = 0;
 
-            for (uint coil = (uint)startAddr; coil < (startAddr + regs); coil++)
+            for (uint coil = startAddr; coil < (startAddr + regs); coil++)
             {
                 // Discrete inputs are keyed by address plus 100000, so input 7 is stored under
                 // 100007 in the slave's DiscreteInputs table.
@@ -245,16 +245,16 @@ namespace LMPWizard
             return count;
         }
 
-        private int CreateReadHoldingRegistersRule(int ruleNumber, ushort regs, byte slaveAddr, ushort startAddr, WriteTrigger trigger, byte enabled, int currInAddr, int InAddr, int OutAddr)
+        private int CreateReadHoldingRegistersRule(int ruleNumber, ushort regs, byte slaveAddr, ushort startAddr, WriteTrigger trigger, byte enabled, int currInAddr, int inBufAddr, int outBufAddr)
         {
             // Each register takes two bytes, so the byte count is regs * 2 and 3 registers need 6
             // bytes. With regs 0 the count is 0 and the rule's end address lies one below its
             // start.
             int count = regs * 2;
-            this.m_rules[ruleNumber - 1] = new Rule(ruleNumber, currInAddr, currInAddr + count - 1, InAddr, OutAddr, Operation.Read, trigger, enabled);
+            this.m_rules[ruleNumber - 1] = new Rule(ruleNumber, currInAddr, currInAddr + count - 1, inBufAddr, outBufAddr, Operation.Read, trigger, enabled);
             int firstByte = currInAddr;
             
-            for (uint register = (uint)startAddr; register < (startAddr + regs); register++)
+            for (uint register = startAddr; register < (startAddr + regs); register++)
             {
                 // Holding registers are keyed by address plus 400000, so register 12 becomes
                 // 400012. Single and multiple register writes use the same key, so reads and
@@ -274,16 +274,16 @@ namespace LMPWizard
                     slave = this.m_slaves[slaveAddr];
                 }
 
-                SortedList<uint, List<HoldingRegister>> regs2 = slave.HoldingRegisters;
+                SortedList<uint, List<HoldingRegister>> holdingRegs = slave.HoldingRegisters;
                 List<HoldingRegister> regAddr = null;
-                if (!regs2.ContainsKey(regKey))
+                if (!holdingRegs.ContainsKey(regKey))
                 {
                     regAddr = new List<HoldingRegister>();
-                    regs2[regKey] = regAddr;
+                    holdingRegs[regKey] = regAddr;
                 }
                 else
                 {
-                    regAddr = regs2[regKey];
+                    regAddr = holdingRegs[regKey];
                 }
 
                 // As with coils, the read goes into the first entry that lacks one, so a register
@@ -309,16 +309,16 @@ namespace LMPWizard
                 // one write at a register does not mark it.
                 if (!slave.HasReadConflict(regKey))
                 {
-                    int count2 = 0;
+                    int readCount = 0;
                     foreach (HoldingRegister regEntry in regAddr)
                     {
                         if (regEntry.IsRead())
                         {
-                            count2++;
+                            readCount++;
                         }
                     }
 
-                    if (count2 > 1)
+                    if (readCount > 1)
                     {
                         slave.MarkReadConflict(regKey);
                     }
@@ -329,15 +329,15 @@ namespace LMPWizard
             return count;
         }
 
-        private int CreateReadInputRegistersRule(int ruleNumber, ushort regs, byte slaveAddr, ushort startAddr, WriteTrigger trigger, byte enabled, int currInAddr, int InAddr, int OutAddr)
+        private int CreateReadInputRegistersRule(int ruleNumber, ushort regs, byte slaveAddr, ushort startAddr, WriteTrigger trigger, byte enabled, int currInAddr, int inBufAddr, int outBufAddr)
         {
             // Laid out like holding-register reads, two bytes per register. Input registers are
             // read-only, so each rule appends a new InputRegister.
             int count = regs * 2;
-            this.m_rules[ruleNumber - 1] = new Rule(ruleNumber, currInAddr, currInAddr + count - 1, InAddr, OutAddr, Operation.Read, trigger, enabled);
+            this.m_rules[ruleNumber - 1] = new Rule(ruleNumber, currInAddr, currInAddr + count - 1, inBufAddr, outBufAddr, Operation.Read, trigger, enabled);
             int firstByte = currInAddr;
             
-            for (uint register = (uint)startAddr; register < (startAddr + regs); register++)
+            for (uint register = startAddr; register < (startAddr + regs); register++)
             {
                 // Keyed by address plus 300000, so input register 4 becomes 300004.
                 uint regKey = register + 300000;
@@ -379,16 +379,16 @@ namespace LMPWizard
             return count;
         }
 
-        private int CreateWriteMultipleCoilsRule(int ruleNumber, ushort regs, byte slaveAddr, ushort startAddr, WriteTrigger trigger, byte enabled, int currOutAddr, int InAddr, int OutAddr)
+        private int CreateWriteMultipleCoilsRule(int ruleNumber, ushort regs, byte slaveAddr, ushort startAddr, WriteTrigger trigger, byte enabled, int currOutAddr, int inBufAddr, int outBufAddr)
         {
             // Same bit packing as coil reads, but placed at the output cursor with the rule marked
             // as a write.
             int count = ((regs - 1) / 8) + 1;
-            this.m_rules[ruleNumber - 1] = new Rule(ruleNumber, currOutAddr, currOutAddr + count - 1, InAddr, OutAddr, Operation.Write, trigger, enabled);
+            this.m_rules[ruleNumber - 1] = new Rule(ruleNumber, currOutAddr, currOutAddr + count - 1, inBufAddr, outBufAddr, Operation.Write, trigger, enabled);
             int firstByte = currOutAddr;
             byte firstBit = 0;
 
-            for (uint coil = (uint)startAddr; coil < (startAddr + regs); coil++)
+            for (uint coil = startAddr; coil < (startAddr + regs); coil++)
             {
                 uint coilKey = coil;
                 Discrete entry = new Discrete(firstByte, firstBit);
@@ -438,16 +438,16 @@ namespace LMPWizard
                 // write conflict.
                 if (!slave.HasWriteConflict(coilKey))
                 {
-                    int count2 = 0;
+                    int writeCount = 0;
                     foreach (Coil coilEntry in coilAddr)
                     {
                         if (coilEntry.IsWritten())
                         {
-                            count2++;
+                            writeCount++;
                         }
                     }
 
-                    if (count2 > 1)
+                    if (writeCount > 1)
                     {
                         slave.MarkWriteConflict(coilKey);
                     }
@@ -463,13 +463,13 @@ namespace LMPWizard
             return count;
         }
 
-        private int CreateWriteSingleCoilRule(int ruleNumber, ushort regs, byte slaveAddr, ushort startAddr, WriteTrigger trigger, byte enabled, int currOutAddr, int InAddr, int OutAddr)
+        private int CreateWriteSingleCoilRule(int ruleNumber, ushort regs, byte slaveAddr, ushort startAddr, WriteTrigger trigger, byte enabled, int currOutAddr, int inBufAddr, int outBufAddr)
         {
             // A single coil write always reserves two output bytes, whatever regs holds, and
             // covers only the coil at startAddr.
             int count = 2;
-            this.m_rules[ruleNumber - 1] = new Rule(ruleNumber, currOutAddr, currOutAddr + count - 1, InAddr, OutAddr, Operation.Write, trigger, enabled);
-            uint coilKey = (uint)startAddr;
+            this.m_rules[ruleNumber - 1] = new Rule(ruleNumber, currOutAddr, currOutAddr + count - 1, inBufAddr, outBufAddr, Operation.Write, trigger, enabled);
+            uint coilKey = startAddr;
             // The two bytes are stored as a Register pair rather than a bit; Coil keeps this in
             // its separate single-write slot.
             Register entry = new Register(currOutAddr, currOutAddr + 1);
@@ -519,16 +519,16 @@ namespace LMPWizard
 
             if (!slave.HasWriteConflict(coilKey))
             {
-                int count2 = 0;
+                int writeCount = 0;
                 foreach (Coil coilEntry in coilAddr)
                 {
                     if (coilEntry.IsWritten())
                     {
-                        count2++;
+                        writeCount++;
                     }
                 }
 
-                if (count2 > 1)
+                if (writeCount > 1)
                 {
                     slave.MarkWriteConflict(coilKey);
                 }
@@ -536,11 +536,11 @@ namespace LMPWizard
             return count;
         }
 
-        private int CreateWriteSingleRegisterRule(int ruleNumber, ushort regs, byte slaveAddr, ushort startAddr, WriteTrigger trigger, byte enabled, int currOutAddr, int InAddr, int OutAddr)
+        private int CreateWriteSingleRegisterRule(int ruleNumber, ushort regs, byte slaveAddr, ushort startAddr, WriteTrigger trigger, byte enabled, int currOutAddr, int inBufAddr, int outBufAddr)
         {
             // Writes one holding register using two output bytes, regardless of regs.
             int count = 2;
-            this.m_rules[ruleNumber - 1] = new Rule(ruleNumber, currOutAddr, currOutAddr + count - 1, InAddr, OutAddr, Operation.Write, trigger, enabled);
+            this.m_rules[ruleNumber - 1] = new Rule(ruleNumber, currOutAddr, currOutAddr + count - 1, inBufAddr, outBufAddr, Operation.Write, trigger, enabled);
             // Uses the same 400000-based key as holding-register reads and multiple writes, so
             // register 12 maps to 400012 and meets them there.
             uint regKey = (uint)startAddr + 400000;
@@ -556,16 +556,16 @@ namespace LMPWizard
                 slave = this.m_slaves[slaveAddr];
             }
 
-            SortedList<uint, List<HoldingRegister>> regs2 = slave.HoldingRegisters;
+            SortedList<uint, List<HoldingRegister>> holdingRegs = slave.HoldingRegisters;
             List<HoldingRegister> regAddr = null;
-            if (!regs2.ContainsKey(regKey))
+            if (!holdingRegs.ContainsKey(regKey))
             {
                 regAddr = new List<HoldingRegister>();
-                regs2[regKey] = regAddr;
+                holdingRegs[regKey] = regAddr;
             }
             else
             {
-                regAddr = regs2[regKey];
+                regAddr = holdingRegs[regKey];
             }
 
             bool hasWrite = false;
@@ -587,16 +587,16 @@ namespace LMPWizard
 
             if (!slave.HasWriteConflict(regKey))
             {
-                int count2 = 0;
+                int writeCount = 0;
                 foreach (HoldingRegister regEntry in regAddr)
                 {
                     if (regEntry.IsWritten())
                     {
-                        count2++;
+                        writeCount++;
                     }
                 }
 
-                if (count2 > 1)
+                if (writeCount > 1)
                 {
                     slave.MarkWriteConflict(regKey);
                 }
@@ -605,15 +605,15 @@ namespace LMPWizard
             return count;
         }
 
-        private int CreateWriteMultipleRegistersRule(int ruleNumber, ushort regs, byte slaveAddr, ushort startAddr, WriteTrigger trigger, byte enabled, int currOutAddr, int InAddr, int OutAddr)
+        private int CreateWriteMultipleRegistersRule(int ruleNumber, ushort regs, byte slaveAddr, ushort startAddr, WriteTrigger trigger, byte enabled, int currOutAddr, int inBufAddr, int outBufAddr)
         {
             // Two output bytes per register, regs * 2 in total; 4 registers from byte 16 occupy
             // 16..23.
             int count = regs * 2;
-            this.m_rules[ruleNumber - 1] = new Rule(ruleNumber, currOutAddr, currOutAddr + count - 1, InAddr, OutAddr, Operation.Write, trigger, enabled);
+            this.m_rules[ruleNumber - 1] = new Rule(ruleNumber, currOutAddr, currOutAddr + count - 1, inBufAddr, outBufAddr, Operation.Write, trigger, enabled);
             int firstByte = currOutAddr;
             
-            for (uint register = (uint)startAddr; register < (startAddr + regs); register++)
+            for (uint register = startAddr; register < (startAddr + regs); register++)
             {
                 uint regKey = register + 400000;
                 Register entry = new Register(firstByte, firstByte + 1);
@@ -628,16 +628,16 @@ namespace LMPWizard
                     slave = this.m_slaves[slaveAddr];
                 }
 
-                SortedList<uint, List<HoldingRegister>> regs2 = slave.HoldingRegisters;
+                SortedList<uint, List<HoldingRegister>> holdingRegs = slave.HoldingRegisters;
                 List<HoldingRegister> regAddr = null;
-                if (!regs2.ContainsKey(regKey))
+                if (!holdingRegs.ContainsKey(regKey))
                 {
                     regAddr = new List<HoldingRegister>();
-                    regs2[regKey] = regAddr;
+                    holdingRegs[regKey] = regAddr;
                 }
                 else
                 {
-                    regAddr = regs2[regKey];
+                    regAddr = holdingRegs[regKey];
                 }
 
                 // Each register write goes into the first entry without a write, pairing with an
@@ -661,16 +661,16 @@ namespace LMPWizard
 
                 if (!slave.HasWriteConflict(regKey))
                 {
-                    int count2 = 0;
+                    int writeCount = 0;
                     foreach (HoldingRegister regEntry in regAddr)
                     {
                         if (regEntry.IsWritten())
                         {
-                            count2++;
+                            writeCount++;
                         }
                     }
 
-                    if (count2 > 1)
+                    if (writeCount > 1)
                     {
                         slave.MarkWriteConflict(regKey);
                     }
