@@ -2,8 +2,6 @@
  * Records where one bit-sized variable sits in a buffer, as a byte address and a bit within that
  * byte; ToString prints byte 50, bit 3 as [50:3].
  */
-using System;
-
 namespace LMPWizard
 {
     class Discrete

@@ -16,7 +16,7 @@ namespace LMPWizard
             this.m_operation = operation;
             this.m_trigger = trigger;
 
-            // Define se a regra está toda alocada (havendo espaço suficiente no áarea de entrada ou saída, dependendo do tipo de operação)
+            // Define se a regra está toda alocada (havendo espaço suficiente na área de entrada ou saída, dependendo do tipo de operação)
             if (operation == Operation.Read)
             {
                 // A read rule stops fitting once either end reaches 244 bytes past the input
@@ -36,7 +36,7 @@ namespace LMPWizard
             }
 
             // Define se a regra está habilitada
-            this.m_enabled = ((enabled > 0) ? true : false);
+            this.m_enabled = enabled > 0;
         }
 
         /// <summary>
