@@ -86,7 +86,7 @@ namespace LMPWizard
 			AnalyseBuffers();
 
 			_fileName = UNTITLED;
-			Title = Path.GetFileNameWithoutExtension(_fileName) + " - LMP Wizard";
+			Title = Path.GetFileNameWithoutExtension(_fileName) + " - " + PRODUCT_NAME;
 
 			_config.Changed += OnConfigurationChanged;
 		}
@@ -258,7 +258,7 @@ namespace LMPWizard
 			else
 				_config.Save(_fileName);
 
-			Title = Path.GetFileNameWithoutExtension(_fileName) + " - LMP Wizard";
+			Title = Path.GetFileNameWithoutExtension(_fileName) + " - " + PRODUCT_NAME;
 			return true;
 		}
 
@@ -270,7 +270,7 @@ namespace LMPWizard
 			{
 				_fileName = fname; 
 				_config.Save(_fileName);
-				Title = Path.GetFileNameWithoutExtension(_fileName) + " - LMP Wizard";
+				Title = Path.GetFileNameWithoutExtension(_fileName) + " - " + PRODUCT_NAME;
 				return true;
 			}
 
@@ -400,12 +400,12 @@ namespace LMPWizard
 
 							if (addr < 100000)
 							{
-								List<Coil> c1 = slave.Coils[addr];
-								coil = c1[idx];
+								List<Coil> coils = slave.Coils[addr];
+								coil = coils[idx];
 
 								idx++;
 
-								if (idx == c1.Count)
+								if (idx == coils.Count)
 								{
 									addrEnum.MoveNext();
 									idx = 0;
@@ -413,12 +413,12 @@ namespace LMPWizard
 							}
 							else if (addr >= 100000 && addr < 300000)
 							{
-								List<DiscreteInput> c2 = slave.DiscreteInputs[addr];
-								dinput = c2[idx];
+								List<DiscreteInput> discreteInputs = slave.DiscreteInputs[addr];
+								dinput = discreteInputs[idx];
 
 								idx++;
 
-								if (idx == c2.Count)
+								if (idx == discreteInputs.Count)
 								{
 									addrEnum.MoveNext();
 									idx = 0;
@@ -426,12 +426,12 @@ namespace LMPWizard
 							}
 							else if (addr >= 300000 && addr < 400000)
 							{
-								List<InputRegister> c3 = slave.InputRegisters[addr];
-								iregs = c3[idx];
+								List<InputRegister> inputRegisters = slave.InputRegisters[addr];
+								iregs = inputRegisters[idx];
 
 								idx++;
 
-								if (idx == c3.Count)
+								if (idx == inputRegisters.Count)
 								{
 									addrEnum.MoveNext();
 									idx = 0;
@@ -439,12 +439,12 @@ namespace LMPWizard
 							}
 							else if (addr >= 400000)
 							{
-								List<HoldingRegister> c4 = slave.HoldingRegisters[addr];
-								hregs = c4[idx];
+								List<HoldingRegister> holdingRegisters = slave.HoldingRegisters[addr];
+								hregs = holdingRegisters[idx];
 
 								idx++;
 
-								if (idx == c4.Count)
+								if (idx == holdingRegisters.Count)
 								{
 									addrEnum.MoveNext();
 									idx = 0;
@@ -452,21 +452,21 @@ namespace LMPWizard
 							}
 						}
 
-						bool readConflic = false, writeConflict = false;
+						bool readConflict = false, writeConflict = false;
 						bool conflict = false;
 
 						if (!needHeader)
 						{
-							readConflic = slave.HasReadConflict(addr);
+							readConflict = slave.HasReadConflict(addr);
 							writeConflict = slave.HasWriteConflict(addr);
-							conflict = readConflic || writeConflict;
+							conflict = readConflict || writeConflict;
 						}
 
 						string txt1 = "";
 						string txt2 = "";
 
-						bool nYet1 = false;
-						bool nYet2 = false;
+						bool readOverflow = false;
+						bool writeOverflow = false;
 
 						if (coil != null)
 						{
@@ -474,20 +474,20 @@ namespace LMPWizard
 							txt2 = coil.Write;
 
 							if (coil.Rule[0] != null)
-								nYet1 = !coil.Rule[0].Allocated;
+								readOverflow = !coil.Rule[0].Allocated;
 
 							if (coil.Rule[1] != null)
-								nYet2 = !coil.Rule[1].Allocated;
+								writeOverflow = !coil.Rule[1].Allocated;
 						}
 						else if (dinput != null)
 						{
 							txt1 = dinput.Read;
-							nYet1 = !dinput.Rule.Allocated;
+							readOverflow = !dinput.Rule.Allocated;
 						}
 						else if (iregs != null)
 						{
 							txt1 = iregs.Read;
-							nYet1 = !iregs.Rule.Allocated;
+							readOverflow = !iregs.Rule.Allocated;
 						}
 						else if (hregs != null)
 						{
@@ -495,10 +495,10 @@ namespace LMPWizard
 							txt2 = hregs.Write;
 
 							if (hregs.Rule[0] != null)
-								nYet1 = !hregs.Rule[0].Allocated;
+								readOverflow = !hregs.Rule[0].Allocated;
 
 							if (hregs.Rule[1] != null)
-								nYet2 = !hregs.Rule[1].Allocated;
+								writeOverflow = !hregs.Rule[1].Allocated;
 						}
 
 						switch (i)
@@ -508,7 +508,7 @@ namespace LMPWizard
 									gfx.DrawString("End. Modbus", header, XBrushes.Black, box, XStringFormats.Center);
 								else
 								{
-									gfx.DrawString(addr.ToString(), normal, (conflict || nYet1 || nYet2) ? XBrushes.Red : XBrushes.Black,
+									gfx.DrawString(addr.ToString(), normal, (conflict || readOverflow || writeOverflow) ? XBrushes.Red : XBrushes.Black,
 												   box, XStringFormats.Center);
 								}
 								break;
@@ -516,11 +516,11 @@ namespace LMPWizard
 								if (needHeader)
 									gfx.DrawString("End. Profibus", header, XBrushes.Black, box, XStringFormats.Center);
 								else
-									gfx.DrawString(txt1, normal, (readConflic || nYet1) ? XBrushes.Red : XBrushes.Black,
+									gfx.DrawString(txt1, normal, (readConflict || readOverflow) ? XBrushes.Red : XBrushes.Black,
 												   box, XStringFormats.Center);
 								break;
 							case 2:
-								gfx.DrawString(txt2, normal, (writeConflict || nYet2) ? XBrushes.Red : XBrushes.Black,
+								gfx.DrawString(txt2, normal, (writeConflict || writeOverflow) ? XBrushes.Red : XBrushes.Black,
 											   box, XStringFormats.Center);
 								break;
 							case 3:
@@ -661,8 +661,8 @@ namespace LMPWizard
 						var box = new XRect(x, y, widths[i], height);
 						gfx.DrawRectangle(new XPen(XColors.Black, 0.1), box);
 
-						bool nYet = !rule.Allocated;
-						XBrush brush = nYet ? XBrushes.Red : XBrushes.Black;
+						bool overflow = !rule.Allocated;
+						XBrush brush = overflow ? XBrushes.Red : XBrushes.Black;
 
 						switch (i)
 						{
@@ -687,7 +687,7 @@ namespace LMPWizard
 								gfx.DrawString(txt, normalFont, brush, box, XStringFormats.Center);
 								break;
 							case 6:
-								string txt2 = nYet ? "Sim" : "Não";
+								string txt2 = overflow ? "Sim" : "Não";
 								gfx.DrawString(txt2, normalFont, brush, box, XStringFormats.Center);
 								break;
 						}
@@ -792,8 +792,7 @@ namespace LMPWizard
 			x += colW;
 			box = new XRect(x, y, colW, rowH);
 			gfx.DrawRectangle(new XPen(XColors.Black, 0.1), box);
-			ushort scanTime = _config.ModbusScanTime;
-			txt = scanTime.ToString();
+			txt = _config.ModbusScanTime.ToString();
 			gfx.DrawString(txt + " ms", font, XBrushes.Black, box, XStringFormats.Center);
 			
 			x = 160;
@@ -956,7 +955,7 @@ namespace LMPWizard
 				_addressTable = new AddressTable(_config);
 				AnalyseBuffers();
 				_fileName = dlg.FileName;
-				Title = Path.GetFileNameWithoutExtension(_fileName) + " - LMP Wizard";
+				Title = Path.GetFileNameWithoutExtension(_fileName) + " - " + PRODUCT_NAME;
 			}
 		}
 		
@@ -1390,7 +1389,7 @@ namespace LMPWizard
 		{
 			_addressTable = new AddressTable(_config);
 			AnalyseBuffers();
-			Title = "* " + Path.GetFileNameWithoutExtension(_fileName) + " - LMP Wizard";
+			Title = "* " + Path.GetFileNameWithoutExtension(_fileName) + " - " + PRODUCT_NAME;
 		}
 	}
 }
